@@ -76,6 +76,18 @@ namespace OptionManagement.Tests
             SetValue("Install", "ConfigManagementMode", (int)emConfig);
         }
 
+        private static void UseRepository(string strPath)
+        {
+            SetModes(InstallMode.NetworkClient, ConfigurationFileManagementMode.Repository);
+            SetValue(@"Install\Repository", "Path", strPath);
+        }
+
+        // /tmp/x/repo -> \\tmp\x\repo (host "tmp", share "x")
+        private static string Unc(string strLocalPath)
+        {
+            return (@"\\" + strLocalPath.TrimStart('/').Replace('/', '\\'));
+        }
+
         private static string ProfileXml(string strLanguage, string strAuthorEnable = "1", string strTranscriptionistEnable = "1")
         {
             return ("<Profile><IdInformation><Property><Author enable=\"" + strAuthorEnable + "\" /><Transcriptionist enable=\"" +
@@ -207,6 +219,98 @@ namespace OptionManagement.Tests
             SetValue("Install", "InstallMode", "network");
             SetValue("Install", "ConfigManagementMode", 0);
             Assert.Equal(Return.retErr, Initialize(ModuleType.typeDM, out om));
+        }
+
+        [Fact]
+        public void Repository_EnabledProfileLoads_RoleNodeByModule()
+        {
+            string strRepo = Path.Combine(strRoot, "repo");
+            Directory.CreateDirectory(Path.Combine(strRepo, "User"));
+            Directory.CreateDirectory(Path.Combine(strRepo, "Group"));
+            File.WriteAllText(Path.Combine(strRepo, "User", "alice.xml"), ProfileXml("ja", "1", "0"));
+            File.WriteAllText(Path.Combine(strRepo, "Group", "team.xml"), ProfileXml("ko", "0", "1"));
+            UseRepository(Unc(strRepo));
+            OptionManager om;
+
+            Assert.Equal(Return.retSuccess, Initialize(ModuleType.typeDM, out om));
+            Assert.Equal("ja", om.odData.GetText(cstrLanguageXPath));
+            Assert.True(om.repositoryWriteEnabled);
+
+            Assert.Equal(Return.retSuccess, Initialize(ModuleType.typeTM, out om, UserManagementCategory.Group, "team"));
+            Assert.Equal("ko", om.odData.GetText(cstrLanguageXPath));
+
+            // Transcriptionist enable="0"
+            Assert.Equal(Return.retErrParam, Initialize(ModuleType.typeTM, out om));
+            Assert.EndsWith("alice.xml", om.RepositoryConfigFilePath);
+        }
+
+        [Fact]
+        public void Repository_MissingOrBrokenProfile_ReportsNoFile()
+        {
+            string strRepo = Path.Combine(strRoot, "repo");
+            Directory.CreateDirectory(strRepo);
+            UseRepository(Unc(strRepo));
+            string strBob = Path.Combine(strRepo, "User", "bob.xml");
+            OptionManager om;
+
+            Assert.Equal(Return.retNoFile, Initialize(ModuleType.typeDM, out om, UserManagementCategory.User, "bob"));
+            // 呼出し側がそのパスにプロファイルを作る
+            File.WriteAllText(om.RepositoryConfigFilePath, cstrBroken);
+            Assert.True(File.Exists(strBob));
+
+            Assert.Equal(Return.retNoFile, Initialize(ModuleType.typeDM, out om, UserManagementCategory.User, "bob"));
+            Assert.False(File.Exists(strBob));
+        }
+
+        [Fact]
+        public void Repository_RedirectFile_RewritesPathAndFindsProfile()
+        {
+            string strOld = Path.Combine(strRoot, "old");
+            string strNew = Path.Combine(strRoot, "new");
+            Directory.CreateDirectory(strOld);
+            Directory.CreateDirectory(Path.Combine(strNew, "User"));
+            File.WriteAllText(Path.Combine(strOld, "Redirect.xml"),
+                "<Redirect><NewRepositoryPath>" + Unc(strNew) + "</NewRepositoryPath></Redirect>");
+            File.WriteAllText(Path.Combine(strNew, "User", "alice.xml"), ProfileXml("nl"));
+            UseRepository(strOld);
+            OptionManager om;
+
+            Assert.Equal(Return.retSuccess, Initialize(ModuleType.typeDM, out om));
+            Assert.Equal("nl", om.odData.GetText(cstrLanguageXPath));
+            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(cstrRegRoot + @"\Install\Repository"))
+            {
+                Assert.Equal(Unc(strNew), rk.GetValue("Path"));
+            }
+        }
+
+        [Fact]
+        public void Repository_UnreachableShareOrMissingFolder()
+        {
+            OptionManager om;
+            UseRepository(Unc(strRoot + "-missing/repo"));
+            Assert.Equal(Return.retErrAccess, Initialize(ModuleType.typeDM, out om));
+
+            UseRepository(Unc(Path.Combine(strRoot, "repo")));
+            Assert.Equal(Return.retNoFile, Initialize(ModuleType.typeDM, out om));
+
+            UseRepository(Path.Combine(strRoot, "local-missing"));
+            Assert.Equal(Return.retNoFile, Initialize(ModuleType.typeTM, out om));
+        }
+
+        [Fact]
+        public void ConfigurationTool_MissingRepository_LogsInAndCreatesFolder()
+        {
+            string strRepo = Path.Combine(strRoot, "mt-repo");
+            UseRepository(Unc(strRepo));
+
+            // 通知しない設定ではログインせず、フォルダも作らない
+            OptionManager om = new OptionManager(ModuleType.typeMT, true);
+            Assert.Equal(Return.retErrAccess, om.Initialize(UserManagementCategory.User, "alice"));
+            Assert.False(Directory.Exists(strRepo));
+
+            // ログイン (mpr.dll の代替) を通り、フォルダを作る。typeMT はプロファイルを使えない
+            Assert.Equal(Return.retNoFile, Initialize(ModuleType.typeMT, out om));
+            Assert.True(Directory.Exists(strRepo));
         }
     }
 }
