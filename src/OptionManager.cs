@@ -286,9 +286,10 @@ namespace OptionManagement
         {
             iDssLog_.Debug(cstrClassNameOptionManager, cstrMethodNameGetSystemManagementType, cstrInfoMethodStart);
             emSysMgt = SystemManagementType.None;
+            RegistryKey rk = null;
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(cstrRegKeyDSSPlayerProInstall);
+                rk = Registry.LocalMachine.OpenSubKey(cstrRegKeyDSSPlayerProInstall);
                 //レジストリが存在しない場合はエラー
                 if (rk == null) 
                 {
@@ -336,6 +337,13 @@ namespace OptionManagement
             {
                 iDssLog_.Fatal(cstrClassNameOptionManager, cstrMethodNameGetSystemManagementType, cstrFatalRegistry);
                 return (false);
+            }
+            finally
+            {
+                if (rk != null)
+                {
+                    rk.Close();
+                }
             }
 
         }
@@ -848,10 +856,10 @@ namespace OptionManagement
             iDssLog_.Debug(cstrClassNameOptionManager, cstrMethodNameGetRepositoryConfigFilePath, cstrInfoMethodStart);
 
             strRepositoryConfigPath = string.Empty;
+            RegistryKey rk = null;
             try
             {
                 // 書き込みモードで開けなければ、読み取りモードで開く。
-                RegistryKey rk = null;
                 // Write access is needed only when a redirect file forces the stored path to be
                 // updated. Without it, the key still opens for reading.
                 try
@@ -1062,6 +1070,13 @@ namespace OptionManagement
             {
                 iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameGetRepositoryConfigFilePath, cstrFatalRegistry, excExcep);
                 return (false);
+            }
+            finally
+            {
+                if (rk != null)
+                {
+                    rk.Close();
+                }
             }
         }
      
