@@ -295,37 +295,37 @@ namespace OptionManagement
                 {
                     return false;
                 }
-                UInt32 uiTmp;
+                UInt32 uiInstallMode;
                 //レジストリから読み込んだ値をキーへ変換できない場合はエラー
-                if (UInt32.TryParse(rk.GetValue(cstrRegValInstallMode).ToString(), out uiTmp) == false) 
+                if (UInt32.TryParse(rk.GetValue(cstrRegValInstallMode).ToString(), out uiInstallMode) == false) 
                 {
                     return false;
                 }
-                UInt32 uiTmp2;
+                UInt32 uiConfigManagementMode;
 
                 //レジストリから読み込んだ値をキーへ変換できない場合はエラー
-                if (UInt32.TryParse(rk.GetValue(cstrRegValConfigManagementMode).ToString(), out uiTmp2) == false) 
+                if (UInt32.TryParse(rk.GetValue(cstrRegValConfigManagementMode).ToString(), out uiConfigManagementMode) == false) 
                 {
                     return false;
                 }
                 //ネットワーク接続されたローカルシステムの場合
-                if ((uiTmp == (UInt32)InstallMode.NetworkClient) && (uiTmp2 == (UInt32)ConfigurationFileManagementMode.LocalSystemWorkgroup)) 
+                if ((uiInstallMode == (UInt32)InstallMode.NetworkClient) && (uiConfigManagementMode == (UInt32)ConfigurationFileManagementMode.LocalSystemWorkgroup)) 
                 {
                     emSysMgt = SystemManagementType.WorkgroupSystem;
                 }
 	            //ネットワーク接続されたリポジトリの場合
-                else if ((uiTmp == (UInt32)InstallMode.NetworkClient) && (uiTmp2 == (UInt32)ConfigurationFileManagementMode.Repository))
+                else if ((uiInstallMode == (UInt32)InstallMode.NetworkClient) && (uiConfigManagementMode == (UInt32)ConfigurationFileManagementMode.Repository))
                     
                 {
                     emSysMgt = SystemManagementType.RepositoryService;
                 }
                 //ネットワーク接続されていないユーザモード使用のスタンドアローンの場合
-                else if (uiTmp2 == (UInt32)ConfigurationFileManagementMode.LocalSystemStandAlone) 
+                else if (uiConfigManagementMode == (UInt32)ConfigurationFileManagementMode.LocalSystemStandAlone) 
                 {
                     emSysMgt = SystemManagementType.StandaloneSystemIndividual;
                 }
                 //ネットワーク接続されていないグループモード使用のスタンドアローンの場合
-                else if (uiTmp2 == (UInt32)ConfigurationFileManagementMode.GroupingMode)   
+                else if (uiConfigManagementMode == (UInt32)ConfigurationFileManagementMode.GroupingMode)   
                 {
                     emSysMgt = SystemManagementType.StandaloneSystemAllUser;
                 }
