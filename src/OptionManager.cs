@@ -195,14 +195,14 @@ namespace OptionManagement
         /// <returns>個人設定ファイルのロードに成功した場合trueを返します。失敗した場合はfalseを返します。</returns>
         private bool MinimumApplyPreferenceFile()
         {
-            string str = GetPreferenceFilePath();
-            if (File.Exists(str) == false)
+            string strPreferenceFilePath = GetPreferenceFilePath();
+            if (File.Exists(strPreferenceFilePath) == false)
             {
                 return false;
             }
-            File.SetAttributes(str, FileAttributes.Normal);
+            File.SetAttributes(strPreferenceFilePath, FileAttributes.Normal);
 
-            OptionXml optxPrefer = new OptionXml(str);
+            OptionXml optxPrefer = new OptionXml(strPreferenceFilePath);
             XmlDocument xdocPrefer = new XmlDocument();
             if (LoadUserPreference(ref optxPrefer, ref xdocPrefer) == false)
             {
@@ -261,9 +261,9 @@ namespace OptionManagement
                 iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameApplyDefaultPreferenceFile, cstrErrorFileNotExists);
                 return (false);
             }
-            OptionXml optxConfig = new OptionXml(GetDefaultPreferenceFilePath());
-            XmlDocument xdocConfig = new XmlDocument();
-            if (optxConfig.FileLoad(out xdocConfig) == false)
+            OptionXml optxPrefer = new OptionXml(GetDefaultPreferenceFilePath());
+            XmlDocument xdocPrefer = new XmlDocument();
+            if (optxPrefer.FileLoad(out xdocPrefer) == false)
             {
                 iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameApplyDefaultPreferenceFile, cstrErrorFailedFileLoad);
                 return (false);
@@ -271,7 +271,7 @@ namespace OptionManagement
 
             if (odDefaultAppliData == null)
             {                   // プロファイルのロードに成功した。
-                odDefaultAppliData = new OdDefaultAppliData(xdocConfig);
+                odDefaultAppliData = new OdDefaultAppliData(xdocPrefer);
             }
             iDssLog_.Debug(cstrClassNameOptionManager, cstrMethodNameApplyDefaultPreferenceFile, cstrInfoMethodEnd);
             return (true);
